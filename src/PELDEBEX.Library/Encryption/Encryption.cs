@@ -26,6 +26,11 @@ namespace PELDEBEX.Library.Encryption
 
 		}
 
+		public Encryption(ServiceProviderEnum serviceProvider) : this(serviceProvider.ToString())
+		{
+
+		}
+
 		public Encryption(string serviceProviderName)
 		{
 			try
@@ -109,6 +114,20 @@ namespace PELDEBEX.Library.Encryption
 
 			return Encoding.ASCII.GetBytes(key);
 
+		}
+
+		private void SetLegalIV()
+		{
+			switch (_serviceProvider)
+			{
+				case ServiceProviderEnum.Rijndael:
+					((SymmetricAlgorithm)symProvider).IV = new byte[] {0x3c, 0x91, 0x07, 0xd4, 0x5a, 0xe2, 0x18, 0x6f, 0xb3, 0x40, 0xc7, 0x29, 0x8e, 0x15, 0xfa, 0x62};
+					break;
+
+				default:
+					((SymmetricAlgorithm)symProvider).IV = new byte[] {0x3c, 0x91, 0x07, 0xd4, 0x5a, 0xe2, 0x18, 0x6f};
+					break;
+			}
 		}
 
 		public virtual string Encrypt(string plainText, string key)
