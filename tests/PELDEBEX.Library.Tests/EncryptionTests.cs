@@ -31,6 +31,7 @@ namespace PELDEBEX.Library.Encryption
 		[InlineData("Rijndael")]
 		[InlineData("RC2")]
 		[InlineData("DES")]
+		[InlineData("TripleDES")]
 		public void TextRoundTripsOnNewInstance(string cipher)
 		{
 			string cryptoText;

@@ -52,7 +52,7 @@ namespace PELDEBEX.Library.Encryption
 						_serviceProvider = ServiceProviderEnum.DES;
 						break;
 
-					case "tripleDES":
+					case "tripledes":
 						serviceProviderName = "TripleDES";
 						_serviceProvider = ServiceProviderEnum.TripleDES;
 						break;
