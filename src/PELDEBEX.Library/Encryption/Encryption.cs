@@ -118,16 +118,14 @@ namespace PELDEBEX.Library.Encryption
 
 		private void SetLegalIV()
 		{
-			switch (_serviceProvider)
-			{
-				case ServiceProviderEnum.Rijndael:
-					((SymmetricAlgorithm)symProvider).IV = new byte[] {0x3c, 0x91, 0x07, 0xd4, 0x5a, 0xe2, 0x18, 0x6f, 0xb3, 0x40, 0xc7, 0x29, 0x8e, 0x15, 0xfa, 0x62};
-					break;
+			byte[] iv;
 
-				default:
-					((SymmetricAlgorithm)symProvider).IV = new byte[] {0x3c, 0x91, 0x07, 0xd4, 0x5a, 0xe2, 0x18, 0x6f};
-					break;
+			iv = new byte[] {0x3c, 0x91, 0x07, 0xd4, 0x5a, 0xe2, 0x18, 0x6f, 0xb3, 0x40, 0xc7, 0x29, 0x8e, 0x15, 0xfa, 0x62};
+			if (_serviceProvider != ServiceProviderEnum.Rijndael)
+			{
+				Array.Resize(ref iv, 8);
 			}
+			((SymmetricAlgorithm)symProvider).IV = iv;
 		}
 
 		public virtual string Encrypt(string plainText, string key)
