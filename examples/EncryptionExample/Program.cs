@@ -17,7 +17,7 @@ namespace PELDEBEX.Library.Encryption
 			Console.WriteLine(cryptoText);
 			Console.WriteLine(encryption.Decrypt(cryptoText, args[1]));
 
-			cryptoStream = encryption.Encrypt(new MemoryStream(Encoding.ASCII.GetBytes(args[2])), args[1]);
+			cryptoStream = encryption.Encrypt(new MemoryStream(Encoding.UTF8.GetBytes(args[2])), args[1]);
 			Console.WriteLine(new StreamReader(encryption.Decrypt(cryptoStream, args[1])).ReadToEnd());
 		}
 	}

@@ -40,6 +40,7 @@ namespace PELDEBEX.Library.Encryption
 
 			Assert.NotEqual("Hello, world", cryptoText);
 			Assert.Equal("Hello, world", new Encryption(cipher).Decrypt(cryptoText, "my key"));
+			Assert.Equal("Grüße, café", new Encryption(cipher).Decrypt(new Encryption(cipher).Encrypt("Grüße, café", "my key"), "my key"));
 		}
 
 		[Fact]

@@ -134,7 +134,7 @@ namespace PELDEBEX.Library.Encryption
 			byte[] keyBytes;
 			byte[] cryptoBytes;
 			
-			plainBytes = Encoding.ASCII.GetBytes(plainText);
+			plainBytes = Encoding.UTF8.GetBytes(plainText);
 			keyBytes = GetLegalKey(key);
 			((SymmetricAlgorithm)symProvider).Key = keyBytes;
 			SetLegalIV();
