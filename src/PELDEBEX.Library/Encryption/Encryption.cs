@@ -61,7 +61,7 @@ namespace PELDEBEX.Library.Encryption
 						break;
 				}
 
-				symProvider = (SymmetricAlgorithm)SymmetricAlgorithm.Create(serviceProviderName);
+				symProvider = SymmetricAlgorithm.Create(serviceProviderName);
 			}
 			catch(Exception)
 			{
@@ -84,8 +84,8 @@ namespace PELDEBEX.Library.Encryption
 				int size;
 				
 				keySizeBits = key.Length * 8;
-				min = ((KeySizes[])((SymmetricAlgorithm)symProvider).LegalKeySizes)[0].MinSize;
-				max = ((KeySizes[])((SymmetricAlgorithm)symProvider).LegalKeySizes)[0].MaxSize;
+				min = ((SymmetricAlgorithm)symProvider).LegalKeySizes[0].MinSize;
+				max = ((SymmetricAlgorithm)symProvider).LegalKeySizes[0].MaxSize;
 
 				if (keySizeBits > max) 
 				{
@@ -93,7 +93,7 @@ namespace PELDEBEX.Library.Encryption
 				} 
 				else if (keySizeBits < max)
 				{
-					skip = ((KeySizes[])((SymmetricAlgorithm)symProvider).LegalKeySizes)[0].SkipSize;
+					skip = ((SymmetricAlgorithm)symProvider).LegalKeySizes[0].SkipSize;
 					if (keySizeBits > min)
 					{
 						size = keySizeBits - (keySizeBits % skip) + skip;
