@@ -71,11 +71,7 @@ namespace PELDEBEX.Library.Encryption
 
 		public virtual byte[] GetLegalKey(string key)
 		{
-			int keySize;
-			bool hasKeySize;
-			
-			hasKeySize = (((SymmetricAlgorithm)symProvider).LegalKeySizes.Length > 0);
-			if (hasKeySize) 
+			if (((SymmetricAlgorithm)symProvider).LegalKeySizes.Length > 0)
 			{
 				int keySizeBits;
 				int min;
@@ -102,12 +98,10 @@ namespace PELDEBEX.Library.Encryption
 					{
 						size = min;
 					}
-					keySize = size;
-					hasKeySize =  (keySizeBits >= keySize);
 					
-					if (!(hasKeySize))
+					if (keySizeBits < size)
 					{
-						key = key.PadRight(keySize / 8, '*');
+						key = key.PadRight(size / 8, '*');
 					}
 				}
 			}
@@ -179,7 +173,6 @@ namespace PELDEBEX.Library.Encryption
 			byte[] keyBytes;
 			
 			MemoryStream outStream;
-			bool hasStream;
 			ICryptoTransform transform;
 			
 			keyBytes = GetLegalKey(key);
@@ -216,21 +209,18 @@ namespace PELDEBEX.Library.Encryption
 					}
 					finally
 					{
-						hasStream = (cs != null);
-						if (hasStream) cs.Dispose();
+						if (cs != null) cs.Dispose();
 					}
 				}
 				finally
 				{
-					hasStream = (ms != null);
-					if (hasStream) ms.Dispose();
+					if (ms != null) ms.Dispose();
 				}
 				outStream.Position = 0;
 			}
 			finally
 			{
-				hasStream = (transform != null);
-				if (hasStream) transform.Dispose();
+				if (transform != null) transform.Dispose();
 			}
 			return outStream;
 		}
@@ -256,15 +246,13 @@ namespace PELDEBEX.Library.Encryption
 				{
 					byte[] buffer;
 					int bytesRead;
-					bool hasBytesRead;
 
 					buffer = new byte[largeBufferSize];
 					do
 					{
 						bytesRead = cs.Read(buffer,0,buffer.Length);
 						outStream.Write(buffer,0,bytesRead);
-						hasBytesRead = (bytesRead != 0);
-					} while (hasBytesRead);
+					} while (bytesRead != 0);
 
 
 				}
